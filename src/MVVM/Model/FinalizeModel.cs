@@ -154,8 +154,9 @@ internal class FinalizeModel : IInstallModel
         catch (Exception e)
         {
             LogWriter.Instance.Log(string.Format("[{0}] Error while finalizing setup: {1}", this.GetType().Name, e.Message));
-            Progress = 75;
+            _error = true;
         }
+        Progress = 75;
     }
 
     private void CleanInstallationArtifacts()

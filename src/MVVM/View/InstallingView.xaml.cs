@@ -1,0 +1,11 @@
+using System.Windows.Controls;
+
+namespace winBundle.MVVM.View;
+
+public partial class InstallingView : UserControl
+{
+    public InstallingView()
+    {
+        InitializeComponent();
+    }
+}
