@@ -107,10 +107,11 @@ namespace winBundle.Core
                                 {
                                     var directoryName = Path.GetDirectoryName(processPath);
 
-                                    // This is a case-insensitive prefix test on the executable's
-                                    // folder. For example, C:\Program Files\Org\bin starts with
-                                    // C:\Program Files\Org, so that process is killed.
-                                    if (directoryName.StartsWith(userProfileFolder, StringComparison.OrdinalIgnoreCase) || directoryName.StartsWith(programFilesFolder, StringComparison.OrdinalIgnoreCase))
+                                    // This is a case-insensitive test that the executable's folder
+                                    // is the organization folder or lies inside it. For example,
+                                    // C:\Program Files\Org\bin is killed; C:\Program Files\OrgOther is not.
+                                    var folder = directoryName + Path.DirectorySeparatorChar;
+                                    if (folder.StartsWith(userProfileFolder + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase) || folder.StartsWith(programFilesFolder + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
                                     {
                                         LogWriter.Instance.Log($"[{GetType().Name}] Terminating process: [{item.Process.ProcessName}] (PID: [{item.Process.Id}] - [{processPath}])");
                                         item.Process.Kill();
@@ -174,7 +175,14 @@ namespace winBundle.Core
                     foreach (var task in folder.Tasks)
                     {
                         LogWriter.Instance.Log($"[{GetType().Name}] Running task [{task.Name}]...");
-                        task.Run();
+                        try
+                        {
+                            task.Run();
+                        }
+                        catch (Exception ex)
+                        {
+                            LogWriter.Instance.Log($"[{GetType().Name}] Error running task [{task.Name}] [{ex.Message}]");
+                        }
                     }
                 }
             }

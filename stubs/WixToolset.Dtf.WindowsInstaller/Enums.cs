@@ -17,8 +17,10 @@ namespace WixToolset.Dtf.WindowsInstaller
         FatalExit = 1 << 0,
         Error = 1 << 1,
         Info = 1 << 4,
+        ActionData = 1 << 9,
         // Log only; for an external handler the same bit selects progress messages.
         PropertyDump = 1 << 10,
+        Progress = 1 << 10,
         ExtraDebug = 1 << 13
     }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using winBundle.Core;
 using winBundle.MVVM.Model;
 using winBundle.MVVM.ViewModel;
@@ -70,6 +71,32 @@ public class BundleTests
         install.Progress = 60;
         Assert.Contains("Progress", changed);
         Assert.Equal(60, page.Progress);
+    }
+
+    [Fact]
+    public void BackupSessionFolder_ReplacesTheBackupOfAnEarlierRun()
+    {
+        LogWriter.Instance.init();
+        var appData = Path.Combine(SharedData.MSI_PATH, "AppData");
+        var xdg = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", appData);
+        try
+        {
+            Directory.CreateDirectory(Path.Combine(appData, "ExampleOrg"));
+            File.WriteAllText(Path.Combine(appData, "ExampleOrg", "session.dat"), "new");
+            Directory.CreateDirectory(Path.Combine(SharedData.MSI_PATH, "ExampleOrg"));
+
+            typeof(MSIInstaller).GetMethod("BackupSessionFolder", BindingFlags.NonPublic | BindingFlags.Instance)!
+                .Invoke(new MSIInstaller(null, false), null);
+
+            Assert.Equal(Path.Combine(SharedData.MSI_PATH, "ExampleOrg"), SharedData.BACKUP_PATH);
+            Assert.Equal("new", File.ReadAllText(Path.Combine(SharedData.BACKUP_PATH, "session.dat")));
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", xdg);
+            Utils.RemoveTempFolder();
+        }
     }
 
     [Fact]

@@ -112,6 +112,7 @@ internal class FinalizeModel : IInstallModel
         catch (Exception ex)
         {
             LogWriter.Instance.Log($"[{GetType().Name}] Failed to restore session backup [{ex.Message}]");
+            _error = true;
         }
 
         Progress = 25;

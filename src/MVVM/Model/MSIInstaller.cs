@@ -4,7 +4,7 @@
  * processes, then copies the user's AppData session folder into the temp bundle folder, and then
  * calls Installer.InstallProduct. A callback receives Windows Installer messages and turns
  * progress records into Progress, ProgressBarIsIndeterminate and Label, each of which raises
- * PropertyChanged for binding. The callback and the exception handler share the _error flag, and
+ * PropertyChanged for binding. The callback and the exception handlers share the _error flag, and
  * the finally block reads it on the UI dispatcher to report either completion or a localized error
  * to the view model.
  */
@@ -45,8 +45,8 @@ namespace winBundle.MVVM.Model
         /// </summary>
         private int _progressPhase;
         /// <summary>
-        /// Set either by the callback on Error or FatalExit messages or by the InstallerException
-        /// handler, and read once in the finally block.
+        /// Set either by the callback on Error or FatalExit messages or by the exception handlers,
+        /// and read once in the finally block.
         /// </summary>
         private bool _error;
         /// <summary>
@@ -88,14 +88,13 @@ namespace winBundle.MVVM.Model
         /// </summary>
         private void InstallAsync()
         {
-            // This call and the backup run before the try block, so its catch and finally do not
-            // cover them.
-            this.StopAllProcesses();
-
-            this.BackupSessionFolder();
-
             try
             {
+                // A failure to stop the processes or to back up the session folder ends the run
+                // as failed, like a failed install.
+                this.StopAllProcesses();
+
+                this.BackupSessionFolder();
 
                 // The installer calls this handler for each message. The record holds the message
                 // fields, and the returned MessageResult is the handler's answer to that message.
@@ -211,7 +210,7 @@ namespace winBundle.MVVM.Model
                 // the user only through the handler below.
                 Installer.SetInternalUI(InstallUIOptions.Silent);
 
-                Installer.SetExternalUI(ui, InstallLogModes.FatalExit | InstallLogModes.Error | InstallLogModes.PropertyDump);
+                Installer.SetExternalUI(ui, InstallLogModes.FatalExit | InstallLogModes.Error | InstallLogModes.PropertyDump | InstallLogModes.Progress | InstallLogModes.ActionData);
 
                 // Writes a verbose installer log next to the bundle's own log, as
                 // msi_<START_TIMESTAMP>.log inside MSI_PATH.
@@ -234,9 +233,14 @@ namespace winBundle.MVVM.Model
                 LogWriter.Instance.Log($"[{GetType().Name}] MSI operation failed. Error: ({e.ErrorCode} - {e.Message})");
                 this._error = true;
             }
+            catch (Exception e)
+            {
+                LogWriter.Instance.Log($"[{GetType().Name}] MSI operation failed. Error: ({e.Message})");
+                this._error = true;
+            }
             finally
             {
-                // Runs after both success and InstallerException. Invoke marshals to the UI thread
+                // Runs after both success and failure. Invoke marshals to the UI thread
                 // and blocks the worker until the view model has been updated.
                 Application.Current.Dispatcher.Invoke(() =>
                 {
@@ -295,10 +299,7 @@ namespace winBundle.MVVM.Model
             {
                 Directory.Delete(sessionDestDir, true);
             }
-            else
-            {
-                Directory.CreateDirectory(sessionDestDir);
-            }
+            Directory.CreateDirectory(sessionDestDir);
 
             // Directories are recreated first so that File.Copy's target folders exist. Replace
             // maps each path, for example <AppData>\Org\a\b.txt becomes <MSI_PATH>\Org\a\b.txt.
@@ -325,7 +326,7 @@ namespace winBundle.MVVM.Model
             {
                 // Math.Min caps the value at 100%. For example, 525 of 1050 ticks gives
                 // 525*100/1050 = 50.
-                this.Progress = (Math.Min(_completed, _total) * 100) / _total;
+                this.Progress = (int)((long)Math.Min(_completed, _total) * 100 / _total);
                 this.ProgressBarIsIndeterminate = false;
             }
             else
