@@ -145,12 +145,11 @@ namespace winBundle.Core
 
         public void StopApp()
         {
-            bool success;
             // Processes are killed only when RemoveTaskFolder reports success; if removing the
             // task folder fails, they keep running.
             if (RemoveTaskFolder())
             {
-                success = KillProcesses();
+                KillProcesses();
             }
         }
 

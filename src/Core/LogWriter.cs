@@ -42,7 +42,7 @@ namespace winBundle.Core
                     LogMessage(logMessage, w);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
         }
@@ -55,7 +55,7 @@ namespace winBundle.Core
                 // followed by the message.
                 txtWriter.WriteLine("{0} {1}", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss:fff"), logMessage);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
         }

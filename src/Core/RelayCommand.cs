@@ -7,7 +7,6 @@ using System;
 
 namespace winBundle.Core
 {
-    using System;
     using System.Windows.Input;
 
     class RelayCommand : ICommand

@@ -125,7 +125,7 @@ namespace winBundle.Core
                 {
                     WorkingDirectory = workingDirectory,
                     FileName = Path.Combine(workingDirectory, SharedData.PRODUCT_SHORTNAME + ".exe"),
-                    Arguments = argumentsList.Count > 0 ? string.Join(" ", argumentsList) : $""
+                    Arguments = argumentsList.Count > 0 ? string.Join(" ", argumentsList) : string.Empty
                 }
             }.Start();
         }

@@ -73,7 +73,7 @@ internal class CarouselModel : INotifyPropertyChanged
     private DispatcherTimer StartTimer(EventHandler timerHandler, double interval)
     {
         DispatcherTimer timer = new();
-        timer.Tick += new EventHandler(timerHandler);
+        timer.Tick += timerHandler;
         timer.Interval = TimeSpan.FromSeconds(interval);
         timer.Start();
         return timer;
