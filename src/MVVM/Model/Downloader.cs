@@ -9,16 +9,16 @@ namespace winBundle.MVVM.Model;
 
 internal class Downloader : IInstallModel
 {
-    private ViewModel.InstallViewModel _mainVM;
+    private ViewModel.InstallViewModel _installVM;
     private int progressValue;
 
     private bool _error;
     private WebClient client;
     private bool _isDownloadInProgress;
-    public Downloader(ViewModel.InstallViewModel mainVM)
+    public Downloader(ViewModel.InstallViewModel installVM)
     {
         Progress = 0;
-        _mainVM = mainVM;
+        _installVM = installVM;
         System.Windows.Application.Current.Exit += onApplicationClosing;
     }
 
@@ -48,13 +48,13 @@ internal class Downloader : IInstallModel
             if (e.Error != null || _error)
             {
                 LogWriter.Instance.Log(string.Format("[{0}] Download setup error [{1}].", this.GetType().Name, e.Error));
-                _mainVM.setErrors(resources.i18n.Resources.ResourceManager.GetString("DownloadSetupErrorTitle"),
+                _installVM.setErrors(resources.i18n.Resources.ResourceManager.GetString("DownloadSetupErrorTitle"),
                             resources.i18n.Resources.ResourceManager.GetString("DownloadSetupErrorDescription") + SharedData.CONTACT_NUMBER);
             }
             else
             {
                 LogWriter.Instance.Log(string.Format("[{0}] Download setup completed.", this.GetType().Name));
-                _mainVM.AppDownloadCompleted();
+                _installVM.AppDownloadCompleted();
             }
             client.Dispose();
         };

@@ -11,15 +11,15 @@ namespace winBundle.MVVM.Model;
 
 internal class FinalizeModel : IInstallModel
 {
-    private ViewModel.InstallViewModel _mainVM;
+    private ViewModel.InstallViewModel _installVM;
     private int progressValue;
     private bool _error;
     private readonly bool _update;
 
-    public FinalizeModel(ViewModel.InstallViewModel mainVM, bool update)
+    public FinalizeModel(ViewModel.InstallViewModel installVM, bool update)
     {
         Progress = 0;
-        _mainVM = mainVM;
+        _installVM = installVM;
         System.Windows.Application.Current.Exit += onApplicationClosing;
         _update = update;
     }
@@ -28,10 +28,10 @@ internal class FinalizeModel : IInstallModel
     {
         Progress = 5;
         LogWriter.Instance.Log(string.Format("[{0}] Installing setup from [{1}] folder...", this.GetType().Name, SharedData.MSI_PATH));
-        await Task.Run(() => FinalizeAsync());
+        await Task.Run(() => FinalizeSetup());
     }
 
-    private void FinalizeAsync()
+    private void FinalizeSetup()
     {
         System.Threading.Thread.Sleep(1000);
         RestoreBackupIfNeeded();
@@ -44,18 +44,18 @@ internal class FinalizeModel : IInstallModel
             if (!_error)
             {
                 LogWriter.Instance.Log(string.Format("[{0}] MSI operation successfully completed!", this.GetType().Name));
-                _mainVM.AppSetupCompleted();
+                _installVM.AppSetupCompleted();
             }
             else
             {
                 if (_update)
                 {
-                    _mainVM.setErrors(resources.i18n.Resources.ResourceManager.GetString("UpdateSetupErrorTitle"),
+                    _installVM.setErrors(resources.i18n.Resources.ResourceManager.GetString("UpdateSetupErrorTitle"),
                                       resources.i18n.Resources.ResourceManager.GetString("UpdateSetupErrorDescription") + SharedData.CONTACT_NUMBER);
                 }
                 else
                 {
-                    _mainVM.setErrors(resources.i18n.Resources.ResourceManager.GetString("InstallingSetupErrorTitle"),
+                    _installVM.setErrors(resources.i18n.Resources.ResourceManager.GetString("InstallingSetupErrorTitle"),
                             resources.i18n.Resources.ResourceManager.GetString("InstallingSetupErrorDescription") + SharedData.CONTACT_NUMBER);
                 }
             }

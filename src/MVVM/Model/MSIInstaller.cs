@@ -1,6 +1,6 @@
 /*
  * Prepares the machine and then installs the bundled MSI package silently on a worker thread. Run
- * hands InstallAsync to Task.Run. InstallAsync first stops the product's scheduled tasks and
+ * hands Install to Task.Run. Install first stops the product's scheduled tasks and
  * processes, then copies the user's AppData session folder into the temp bundle folder, and then
  * calls Installer.InstallProduct. A callback receives Windows Installer messages and turns
  * progress records into Progress, ProgressBarIsIndeterminate and Label, each of which raises
@@ -25,7 +25,7 @@ namespace winBundle.MVVM.Model
 {
     class MSIInstaller : IInstallModel
     {
-        private InstallViewModel _mainVM;
+        private InstallViewModel _installVM;
         private int progressValue;
         /// <summary>
         /// _total, _completed and _step count installer ticks, not percentages; updateProgress
@@ -58,35 +58,35 @@ namespace winBundle.MVVM.Model
         private bool progressBarIndeterminate = true;
         private string label = Resources.InstallingCaption;
 
-        public MSIInstaller(InstallViewModel mainVM,bool update)
+        public MSIInstaller(InstallViewModel installVM,bool update)
         {
             this.Progress = 0;
             this.ProgressBarIsIndeterminate = true;
             this.Label = Resources.InstallingCaption;
-            _mainVM = mainVM;
+            _installVM = installVM;
             _update = update;
         }
 
         /// <summary>
         /// async void returns to the caller at the first await, so the caller cannot wait for the
-        /// result; the outcome arrives only through the _mainVM calls made at the end of
-        /// InstallAsync.
+        /// result; the outcome arrives only through the _installVM calls made at the end of
+        /// Install.
         /// </summary>
         public async void Run()
         {
             LogWriter.Instance.Log($"[{GetType().Name}] Installing setup from [{SharedData.MSI_PATH}] folder...");
             
             await Task.Run(() => {
-                this.InstallAsync();
+                this.Install();
             });
            
         }
 
         /// <summary>
-        /// Despite its name, this runs synchronously on the Task.Run worker thread, and
+        /// This runs synchronously on the Task.Run worker thread, and
         /// InstallProduct blocks it until the installer finishes.
         /// </summary>
-        private void InstallAsync()
+        private void Install()
         {
             try
             {
@@ -247,7 +247,7 @@ namespace winBundle.MVVM.Model
                     if (!_error)
                     {
                         LogWriter.Instance.Log($"[{GetType().Name}] MSI operation successfully completed!");
-                        _mainVM.AppInstallationCompleted();
+                        _installVM.AppInstallationCompleted();
                     }
                     else
                     {
@@ -255,14 +255,14 @@ namespace winBundle.MVVM.Model
                         {
                             // The support contact number is appended directly to the end of the
                             // localized description text.
-                            _mainVM.setErrors(
+                            _installVM.setErrors(
                                 Resources.ResourceManager.GetString("UpdateSetupErrorTitle"),
                                 Resources.ResourceManager.GetString("UpdateSetupErrorDescription") + SharedData.CONTACT_NUMBER
                                 );
                         }
                         else
                         {
-                            _mainVM.setErrors(
+                            _installVM.setErrors(
                             Resources.ResourceManager.GetString("InstallingSetupErrorTitle"),
                             Resources.ResourceManager.GetString("InstallingSetupErrorDescription") + SharedData.CONTACT_NUMBER
                             );

@@ -40,8 +40,8 @@ internal class MainViewModelInstaller : MainViewModel
     {
         LogWriter.Instance.Log(string.Format("[{0}] change page to Install Page...downloading package", GetType().Name));
         _globalVM.WinButtonWhiteBkg = true;
-        var bkgLogoImage = new CarouselModel();
-        InstallViewModel installVM = new(this, _globalVM, bkgLogoImage, false);
+        var carousel = new CarouselModel();
+        InstallViewModel installVM = new(this, _globalVM, carousel, false);
         InstallingView installingView = new() { DataContext = installVM };
         CurrentView = installingView;
     }

@@ -41,8 +41,8 @@ internal class MainViewModelUpdater : MainViewModel
     {
         LogWriter.Instance.Log(string.Format("[{0}] change page to Install Page...downloading package", GetType().Name));
         _globalVM.WinButtonWhiteBkg = true;
-        var bkgLogoImage = new CarouselModel();
-        InstallViewModel installVM = new(this, _globalVM, bkgLogoImage, true);
+        var carousel = new CarouselModel();
+        InstallViewModel installVM = new(this, _globalVM, carousel, true);
         InstallingView installingView = new() { DataContext = installVM };
         CurrentView = installingView;
     }

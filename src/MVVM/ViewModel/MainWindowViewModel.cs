@@ -6,7 +6,7 @@ namespace winBundle.MVVM.ViewModel;
 
 internal class MainWindowViewModel : ObservableObject
 {
-    private readonly MainViewModel _iMainVM;
+    private readonly MainViewModel _mainVM;
 
     private object _fakeTitleBar;
     private object _contentView;
@@ -14,17 +14,17 @@ internal class MainWindowViewModel : ObservableObject
     public MainWindowViewModel()
     {
         MainViewModelFactory factory = new MainViewModelFactory();
-        _iMainVM = factory.GetViewModel();
+        _mainVM = factory.GetViewModel();
 
-        _fakeTitleBar = new FakeTitleBar { DataContext = _iMainVM._globalVM };
+        _fakeTitleBar = new FakeTitleBar { DataContext = _mainVM._globalVM };
         FakeTitleBar = _fakeTitleBar;
-        _contentView = new ContentContainer { DataContext = _iMainVM };
+        _contentView = new ContentContainer { DataContext = _mainVM };
         ContentView = _contentView;
     }
 
     public void Run()
     {
-        _iMainVM.Run();
+        _mainVM.Run();
     }
 
     public object FakeTitleBar
